@@ -129,7 +129,7 @@ namespace SoltaVio
             }
             catch (Exception ex)
             {
-                Utils.Logger.Instance.LogError(ex.Message);
+                global::Utils.Logger.Instance.LogError(ex.Message);
                 return false;
             }
         }
@@ -153,7 +153,7 @@ namespace SoltaVio
             }
             catch (Exception ex)
             {
-                Utils.Logger.Instance.LogError(ex.Message);
+                global::Utils.Logger.Instance.LogError(ex.Message);
             }
         }
 
@@ -235,7 +235,7 @@ namespace SoltaVio
                 }
                 catch (Exception ex)
                 {
-                    Utils.Logger.Instance.LogError(ex.Message);
+                    global::Utils.Logger.Instance.LogError(ex.Message);
                 }
                 retArray = buffer;
             }
@@ -300,7 +300,7 @@ namespace SoltaVio
                 }
                 catch (Exception ex)
                 {
-                    Utils.Logger.Instance.LogError(ex.Message);
+                    global::Utils.Logger.Instance.LogError(ex.Message);
                 }
             }
             return retArray;
@@ -336,7 +336,7 @@ namespace SoltaVio
                 }
                 catch (Exception ex)
                 {
-                    Utils.Logger.Instance.LogError(ex.Message);
+                    global::Utils.Logger.Instance.LogError(ex.Message);
                     return false;
                 }
             }
@@ -405,7 +405,7 @@ namespace SoltaVio
                 }
                 catch (Exception ex)
                 {
-                    Utils.Logger.Instance.LogError(ex.Message);
+                    global::Utils.Logger.Instance.LogError(ex.Message);
                     return false;
                 }
             }
@@ -440,7 +440,7 @@ namespace SoltaVio
                 }
                 catch (Exception ex)
                 {
-                    Utils.Logger.Instance.LogError(ex.Message);
+                    global::Utils.Logger.Instance.LogError(ex.Message);
                     return false;
                 }
             }

@@ -10,7 +10,6 @@ using System.Resources;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using BootloaderInterface;
 using Microsoft.Win32;
 using Utils;
 namespace SoltaVio
@@ -255,7 +254,9 @@ namespace SoltaVio
         {
             try
             {
-                if (ctrl.InvokeRequired)
+                // Asked of the form: a control never shown has no handle yet, and Mono then
+                // answers false on any thread, so showing it would create it off the UI thread.
+                if (this.InvokeRequired)
                 {
                     lock (this)
                     {
@@ -307,14 +308,14 @@ namespace SoltaVio
                     UpdateControlText(this.labelDeviceTerminal, terminalTemp);
                     UpdateControlText(this.labelDeviceSize, di.Size);
                     // No file name takes precedence over the error code. If a file name is present
-                    // but the code is not Success, the button is disabled and the firmware label
+                    // but the code is not NoError, the button is disabled and the firmware label
                     // keeps its previous text.
                     if (string.IsNullOrEmpty(di.AvailableFirmwareVersionFileName))
                     {
                         UpdateControlText(this.labelAvailableFirmware, _resourceMain.GetString("NoAvailableUpdates"));
                         UpdateControlEnable(this.buttonUpdateFW, false);
                     }
-                    else if (errorCode == ApplicationErrorCodes.Success)
+                    else if (errorCode == ApplicationErrorCodes.NoError)
                     {
                         string strTemp = di.AvailableFirmwareVersionFileName;
                         // Replace removes every occurrence, not just a prefix or suffix. For
@@ -554,7 +555,7 @@ namespace SoltaVio
                     _downgradeProc = true;
                     // Moves the manager straight to ready-to-update, so Update can run on the
                     // picked file without a new device read.
-                    _manager.SetProcessState = BootloaderInterface.ProcessState.DeviceReadAndReadyToUpdate;
+                    _manager.SetProcessState = ProcessState.DeviceReadAndReadyToUpdate;
                 }
                 fileToOpen.InitialDirectory = dir;
             }

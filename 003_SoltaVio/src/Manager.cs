@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Management;
 using SoltaVio;
-using DAL;
 using Utils;
 
 namespace SoltaVio
@@ -473,7 +472,7 @@ namespace SoltaVio
                 // backup saved earlier under Save\ with the given name plus .xml.
                 this._backupFileName = fileName + ".xml";
                 //Delserialize backup file
-                string fileNameBackup = @"Save\"+fileName + ".xml";
+                string fileNameBackup = Path.Combine("Save", fileName + ".xml");
                 if (!File.Exists(fileNameBackup))
                 {
                     this.OnSendMessageEvent(FormMain._resourceMain.GetString("ErrorReadBackupFile"), "Error");
@@ -503,7 +502,7 @@ namespace SoltaVio
             try
             {
                 //Delserialize backup file
-                string fileNameBackup =@"Save\" + usbSerial;
+                string fileNameBackup = Path.Combine("Save", usbSerial);
                 DeviceInfo di = (DeviceInfo)_gwXML.DeserializeObjectNoStatic(fileNameBackup, typeof(DeviceInfo));
                 if (di != null && di.FlashBackupBytesArray != null)
                 {
@@ -551,10 +550,10 @@ namespace SoltaVio
                     this.OnSendMessageEvent(FormMain._resourceMain.GetString("DeviceUpdateSuccessfully"), "Information");
                     this.RefreshDeviceInfoGUI();
                     // remove the back up file if everything is OK.
-                    if (File.Exists(@"Save\" + usbSerial))
+                    if (File.Exists(Path.Combine("Save", usbSerial)))
                     {
                         if(isDelete)
-                            File.Delete(@"Save\" + usbSerial);
+                            File.Delete(Path.Combine("Save", usbSerial));
                     }
                                         
                 }

@@ -10,7 +10,7 @@ namespace SoltaVio
         /// Compared case-insensitively, so any casing of this word on the command line turns admin
         /// mode on.
         /// </summary>
-        static string _adminPass = "smartView";
+        internal static string _adminPass = "smartView";
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
@@ -33,7 +33,7 @@ namespace SoltaVio
         /// Returns true if any argument equals arg ignoring case; ToLower uses the current culture,
         /// so casing rules follow the machine's locale.
         /// </summary>
-        static bool IsInArgs(string[] args, string arg)
+        internal static bool IsInArgs(string[] args, string arg)
         {
             foreach (string s in args)
                 if (s.ToLower() == arg.ToLower())
