@@ -660,7 +660,9 @@ namespace SoltaVio
                 // Clean.exe, Uninstall.bat and Install.bat are named relatively, so the working
                 // directory must be the Driver folder while they run; it is restored after
                 // Install.bat finishes.
-                Directory.SetCurrentDirectory(currentDir + "\\Driver");
+                // Without the folder the check below reports the missing files.
+                if (Directory.Exists(Path.Combine(currentDir, "Driver")))
+                    Directory.SetCurrentDirectory(Path.Combine(currentDir, "Driver"));
                 string clean = "Clean.exe";
                 string uninstall = "Uninstall.bat";
                 string install = "Install.bat";
