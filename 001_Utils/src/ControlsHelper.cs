@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using System.Windows.Forms;
 
@@ -15,11 +16,15 @@ namespace Utils
             try
             {
 
-                int visibleLastColumnIndex = dataGrid.Columns.GetColumnCount(DataGridViewElementStates.Visible);
+                DataGridViewColumn[] visibleColumns = dataGrid.Columns.Cast<DataGridViewColumn>().Where(column => column.Visible).ToArray();
+                int visibleLastColumnIndex = visibleColumns.Last().Index;
                 if (visibleLastColumnIndex >= 0)
                 {
-                    // Resize the last column to fit the end of the grid
-                    dataGrid.Columns[visibleLastColumnIndex].Width = dataGrid.Columns.GetColumnsWidth(DataGridViewElementStates.None) - dataGrid.Columns[visibleLastColumnIndex].Width;
+                    // Resize the last column to fit the end of the grid: the grid's width less its
+                    // border on both sides (BorderStyle's value is its width: 0, 1 or 2 pixels), the
+                    // row headers and the other visible columns
+                    dataGrid.Columns[visibleLastColumnIndex].Width = dataGrid.ClientSize.Width - 2 * (int)dataGrid.BorderStyle - (dataGrid.RowHeadersVisible ? dataGrid.RowHeadersWidth : 0)
+                        - (visibleColumns.Sum(column => column.Width) - dataGrid.Columns[visibleLastColumnIndex].Width);
                 }
                 return true;
             }
