@@ -1,0 +1,143 @@
+extern alias LoggerLib;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Utils;
+using Utils.MTPatterns;
+using Xunit;
+
+/// <summary>001_Utils and 002_Logger.</summary>
+public class LibraryTests : IDisposable
+{
+    private readonly UnitFolder _folder = new UnitFolder();
+
+    private static string Today
+    {
+        get { return DateTime.Now.ToString("yyyyMMdd"); }
+    }
+
+    /// <summary>The loggers' folder: the working folder of their first use (see UnitFolder).</summary>
+    private static string LogFolder
+    {
+        get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'); }
+    }
+
+    private static string ReadShared(string path)
+    {
+        using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            return reader.ReadToEnd();
+    }
+
+    [Fact]
+    public void LastVisibleColumnEndsAtTheGridsRightEdge()
+    {
+        DataGridView grid = new DataGridView { Width = 300 };
+        grid.Columns.Add("first", "first");
+        grid.Columns.Add("last", "last");
+        grid.Columns.Add("hidden", "hidden");
+        grid.Columns[0].Width = 50;
+        grid.Columns[1].Width = 40;
+        grid.Columns[2].Width = 70;
+        grid.Columns[2].Visible = false;
+
+        Assert.True(ControlsHelper.ResizeLastColumnToEnd(grid));
+        Assert.Equal(300 - 2 - grid.RowHeadersWidth - 50, grid.Columns[1].Width);
+        Assert.Equal(70, grid.Columns[2].Width);
+        Assert.False(ControlsHelper.ResizeLastColumnToEnd(null));
+    }
+
+    [Fact]
+    public void StringFormaterUppercasesOddOrEvenPositions()
+    {
+        Assert.Equal("aBcD", StringFormater.OddCharToUpper("abcd"));
+        Assert.Equal("AbCdE", StringFormater.EvenCharToUpper("abcde"));
+        Assert.Equal("aBc", StringFormater.CharToUpper("abc", 1));
+        Assert.Equal("", StringFormater.OddCharToUpper(""));
+        Assert.Null(StringFormater.CharToUpper(null, 0));
+        Assert.Throws<Exception>(() => StringFormater.CharToUpper("abc", 3));
+        Assert.Throws<NullReferenceException>(() => StringFormater.EvenCharToUpper(null));
+    }
+
+    [Fact]
+    public void UtilsLoggerNamesItsFileByDayAndFiltersByLevel()
+    {
+        string dated = LogFolder + "\\UtilsLoggerTest_" + Today + ".log";
+        Logger logger = Logger.CreateInstance("UtilsLoggerTest");
+        logger.SevirityLevel = Logger.SevirityLevelEnum.Warning;
+        logger.LogInfo("info-filtered");
+        logger.LogError("error-", 42);
+
+        Assert.Equal(dated, logger.LogFileName);
+        string text = ReadShared(dated);
+        Assert.Contains("[ERROR]  [LibraryTests:UtilsLoggerNamesItsFileByDayAndFiltersByLevel] | error-42", text);
+        Assert.DoesNotContain("info-filtered", text);
+
+        // A day's file at the size limit makes the next one carry the time as well.
+        File.WriteAllBytes(LogFolder + "/UtilsLoggerFull_" + Today + ".log", new byte[5 * 1024 * 1024]);
+        Assert.Matches(@"\\UtilsLoggerFull_" + Today + @"_\d{6}\.log$", Logger.CreateInstance("UtilsLoggerFull").LogFileName);
+    }
+
+    [Fact]
+    public void LoggerLibraryWritesEachLevelUpToItsFilter()
+    {
+        LoggerLib::Logger.Logger logger = LoggerLib::Logger.Logger.Instance;
+        logger.SevirityLevel = LoggerLib::Logger.Logger.SevirityLevelEnum.Error;
+        logger.LogFatal("fatal-kept");
+        logger.LogError("error-", null, "kept");
+        logger.LogWarning("warning-filtered");
+        logger.LogInfo("info-filtered");
+        logger.LogDebug("debug-filtered");
+
+        string text = ReadShared(Path.Combine(LogFolder, "ResxImportExport_" + Today + ".log"));
+        Assert.Contains("[FATAL]  [LibraryTests:LoggerLibraryWritesEachLevelUpToItsFilter] | fatal-kept", text);
+        Assert.Contains("| error-kept", text);
+        Assert.DoesNotContain("-filtered", text);
+    }
+
+    [Fact]
+    public void EventLogManagerWritesEntriesThatReadBack()
+    {
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_folder.Path, "eventlog"));
+        EventLogManager manager = new EventLogManager();
+
+        Assert.False(manager.WriteEntrySilent("", "no source"));
+        Assert.IsType<ArgumentException>(manager.LastRaisedException);
+        Assert.True(manager.WriteEntrySilent("SoltaVioTests", "entry text", EventLogEntryType.Warning));
+        Assert.Null(manager.LastRaisedException);
+        Assert.True(manager.WriteEventSilent("SoltaVioTests", new EventInstance(5, 0), "event text"));
+
+        EventLogEntry[] entries = new EventLog(EventLog.LogNameFromSourceName("SoltaVioTests", ".")).Entries.Cast<EventLogEntry>().ToArray();
+        Assert.Equal(new[] { "entry text", "event text" }, entries.Select(e => e.Message));
+        Assert.Equal(EventLogEntryType.Warning, entries[0].EntryType);
+        Assert.Equal(5, entries[1].InstanceId);
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+    }
+
+    [Fact]
+    public void SubjectNotifiesEachObserverOncePerAttach()
+    {
+        DataSetSubject subject = new DataSetSubject();
+        DataSetObserver twice = new DataSetObserver(subject, "twice");
+        DataSetObserver once = new DataSetObserver(subject, "once");
+        int twiceCount = 0, onceCount = 0;
+        twice.UpdateControlsEvent += (sender, e) => twiceCount++;
+        once.UpdateControlsEvent += (sender, e) => { onceCount++; Assert.Same(subject, ((DataSetSubjectEventArgs)e).Data); };
+        subject.Attach(twice);
+        subject.Attach(twice);
+        subject.Attach(once);
+
+        subject.Notify();
+        subject.Detach(twice);
+        subject.Notify();
+
+        Assert.Equal(3, twiceCount);
+        Assert.Equal(2, onceCount);
+    }
+
+    public void Dispose()
+    {
+        _folder.Dispose();
+    }
+}
