@@ -28,7 +28,7 @@ public class FormTests : IDisposable
             Thread polling = (Thread)Field(Field(form, "_manager"), "_threadDeviceConnected");
             form.Show();
 
-            Assert.Equal(FormMain._resourceMain.GetString("FormTitle") + " v." + FormMain.AssemblyVersion, form.Text);
+            Assert.Equal("BralaRex Firmware Update v." + FormMain.AssemblyVersion, form.Text);
             Assert.True(IsDriverInstalled(form));
             Assert.True(polling.IsAlive);
             _folder.Unplug();
