@@ -661,8 +661,9 @@ namespace SoltaVio
                 // directory must be the Driver folder while they run; it is restored after
                 // Install.bat finishes.
                 // Without the folder the check below reports the missing files.
-                if (Directory.Exists(Path.Combine(currentDir, "Driver")))
-                    Directory.SetCurrentDirectory(Path.Combine(currentDir, "Driver"));
+                string driverFolder = Path.Combine(currentDir, "Driver");
+                if (Directory.Exists(driverFolder))
+                    Directory.SetCurrentDirectory(driverFolder);
                 string clean = "Clean.exe";
                 string uninstall = "Uninstall.bat";
                 string install = "Install.bat";
