@@ -43,6 +43,17 @@ public class BootLoaderTests : System.IDisposable
     }
 
     [Fact]
+    public void UnitThatNeverAnswersTheVersionRequestGivesNoVersion()
+    {
+        _folder.PlugIn();
+        Assert.True(_handler.RefreshDeviceHandler(0));
+        // Every read then gives nothing, as when each one times out.
+        typeof(DeviceHandler).GetField("_usbHandleRead", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_handler, -1);
+
+        Assert.Null(_handler.GetFwPicVer(0));
+    }
+
+    [Fact]
     public void UpdateFirmwareLeavesTheImageInTheUnitAndStartsIt()
     {
         _folder.PlugIn("bootloader");

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using SoltaVio;
 using Xunit;
 
@@ -11,6 +14,7 @@ public class ManagerTests : System.IDisposable
     private readonly List<DeviceInfo> _shown = new List<DeviceInfo>();
     private readonly List<string> _messages = new List<string>();
     private readonly List<double> _percents = new List<double>();
+    private ApplicationErrorCodes _errorCode;
     private bool? _mainPanel;
     private Manager _manager;
 
@@ -25,7 +29,7 @@ public class ManagerTests : System.IDisposable
         if (_manager != null)
             _manager.Dispose();
         _manager = new Manager();
-        _manager.FillDeviceInfoGUIEvent += (di, errorCode) => _shown.Add(di);
+        _manager.FillDeviceInfoGUIEvent += (di, errorCode) => { _shown.Add(di); _errorCode = errorCode; };
         _manager.SendMessageEvent += (msg, title) => _messages.Add(msg);
         _manager.WriteProccessPercentManagerEvent += (sender, percent) => _percents.Add(percent);
         _manager.ChangePanelsVisiblityEvent += isMainVis => _mainPanel = isMainVis;
@@ -58,10 +62,20 @@ public class ManagerTests : System.IDisposable
         Assert.False(File.Exists(_folder.BackupFile));
     }
 
+    /// <summary>Serves the polling thread's device counts, which run on this thread, until done.</summary>
+    private static void PumpUntil(System.Func<bool> done)
+    {
+        for (System.DateTime end = System.DateTime.Now.AddSeconds(15); !done() && System.DateTime.Now < end; Thread.Sleep(20))
+            Application.DoEvents();
+    }
+
     [Fact]
     public void ReadsTheAttachedUnit()
     {
-        Start().OpenDevice();
+        Start();
+        // The code an old unit that cannot be updated leaves behind when it is read first.
+        typeof(Manager).GetField("_appErrorCode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_manager, ApplicationErrorCodes.DeviceUpdateNotSupported);
+        _manager.OpenDevice();
 
         DeviceInfo di = Assert.Single(_shown);
         Assert.Equal("HandTutor", di.DeviceName);
@@ -72,6 +86,7 @@ public class ManagerTests : System.IDisposable
         Assert.Equal("1", di.Terminal);
         Assert.Equal("4", di.Size);
         Assert.Equal("fw.3.1.1.1.2.mfw", di.AvailableFirmwareVersionFileName);
+        Assert.Equal(ApplicationErrorCodes.NoError, _errorCode);
         Assert.Empty(_messages);
     }
 
@@ -96,6 +111,24 @@ public class ManagerTests : System.IDisposable
         Assert.True(File.Exists(_folder.BackupFile));
         Assert.Equal(100.0, _percents.Last());
         PollUntilTheUnitIsBack(before);
+    }
+
+    [Fact]
+    public void UpdateWhilePollingSeesTheUnitRestartFlashesAndWritesTheTableBack()
+    {
+        Start().StartNumberOfDevicesThread();
+        PumpUntil(() => _shown.Count > 0);
+        bool updated = false;
+        Thread update = new Thread(() => updated = _manager.UpdataFirmware());
+        update.Start();
+
+        PumpUntil(() => !update.IsAlive && _messages.Count > 0);
+        _manager.ThreadRun = false;
+        Thread polling = (Thread)typeof(Manager).GetField("_threadDeviceConnected", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_manager);
+        PumpUntil(() => !polling.IsAlive);
+        Assert.True(updated);
+        Assert.Equal(new[] { Text("DeviceUpdateSuccessfully") }, _messages);
+        Assert.Equal("3.1.1.1.2", _shown.Last().FirmwareNumber);
     }
 
     [Fact]

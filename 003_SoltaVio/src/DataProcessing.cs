@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Collections;
@@ -156,8 +157,9 @@ namespace SoltaVio
                 using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     BinaryFormatter formater = new BinaryFormatter();
-                    // The cast throws if the file holds anything other than this dictionary type,
-                    // and that case is reported as false.
+                    // The binder refuses every type but the table's own, so a file holding anything
+                    // else is reported as false before any of its objects is created.
+                    formater.Binder = new SupportedFWBinder();
                     this._supportedFW = (Dictionary<string, FWInfo>)formater.Deserialize(stream);
                 }
                 return true;
@@ -166,6 +168,24 @@ namespace SoltaVio
             {
                 Logger.Instance.LogError(ex.Message);
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Binds only the types that make up the supported table: the dictionary, its comparer,
+        /// its entries and FWInfo.
+        /// </summary>
+        private class SupportedFWBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == typeof(Dictionary<string, FWInfo>) || type == typeof(KeyValuePair<string, FWInfo>) ||
+                    type == typeof(FWInfo) || type == EqualityComparer<string>.Default.GetType())
+                {
+                    return type;
+                }
+                throw new SerializationException("The supported table file holds an unexpected type: " + typeName);
             }
         }
 
@@ -195,7 +215,7 @@ namespace SoltaVio
                 int deviceTerminalIndex = 65;
                 // Long packets carry this byte at offset 65 and shorter ones at 50. The byte value
                 // is returned as a decimal string, not as a character.
-                if (receivePacket.Length < deviceTerminalIndex)
+                if (receivePacket.Length <= deviceTerminalIndex)
                 {
                     deviceTerminalIndex = 50;
                 }
@@ -215,7 +235,7 @@ namespace SoltaVio
             {
                 int deviceSizeIndex = 66;
                 // The same long and short packet layout applies here, with offsets 66 and 51.
-                if (receivePacket.Length < deviceSizeIndex)
+                if (receivePacket.Length <= deviceSizeIndex)
                 {
                     deviceSizeIndex = 51;
                 }
@@ -276,9 +296,9 @@ namespace SoltaVio
                     {
 
                         // Candidates are kept only if they share the first 11 characters with the
-                        // current file and are not the current file itself. Any name shorter than
-                        // 11 characters throws, so no update is offered.
-                        if (((string)fileList[i]).Substring(0, 11) != di.CurrentFirmwareVersionFileName.Substring(0, 11) ||
+                        // current file and are not the current file itself. A shorter name never
+                        // shares them and is dropped.
+                        if (string.CompareOrdinal((string)fileList[i], 0, di.CurrentFirmwareVersionFileName, 0, 11) != 0 ||
                             ((string)fileList[i]) == di.CurrentFirmwareVersionFileName)
                         {
                             // Smazu soubory s rozdilnou prvni casti nazvu

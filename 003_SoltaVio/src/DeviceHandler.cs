@@ -159,7 +159,7 @@ namespace SoltaVio
 
         /// <summary>
         /// Sends the two-byte version request and returns a copy of the reply. Returns null if the
-        /// request was not fully written or if the device was found in bootloader mode.
+        /// request was not fully written, no reply came or the device was found in bootloader mode.
         /// </summary>
         public byte[] GetFwPicVer(int indexDeviceDll)
         {
@@ -204,14 +204,14 @@ namespace SoltaVio
                             bool isInBootLoader = _bootloader.IsInBootLoader((uint)_usbHandleWrite, out ver, out date);
                             if (isInBootLoader)
                             {
-                                DeviceInBootloaderModeEvent();
+                                OnDeviceInBootloaderModeEvent();
                             }
                             return null;
                         }
                     }
-                    // After repeated failed reads, bootloader mode is reported through the event.
-                    // Otherwise the thrown exception is caught below and logged.
-                    if (readCounter >= 8)
+                    // When no read gave a reply, bootloader mode is reported through the event.
+                    // Otherwise the thrown exception is caught below and logged, and null returned.
+                    if ((byteReceived < 4) || (byteReceived > 60))
                     {
                         
                         string ver, date;
@@ -219,7 +219,7 @@ namespace SoltaVio
                         bool isInBootLoader = _bootloader.IsInBootLoader((uint)_usbHandleWrite, out ver, out date);
                         if (isInBootLoader)
                         {
-                            DeviceInBootloaderModeEvent();
+                            OnDeviceInBootloaderModeEvent();
                         }
                         else
                         {
@@ -236,6 +236,7 @@ namespace SoltaVio
                 catch (Exception ex)
                 {
                     global::Utils.Logger.Instance.LogError(ex.Message);
+                    buffer = null;
                 }
                 retArray = buffer;
             }
@@ -286,7 +287,7 @@ namespace SoltaVio
                         {
                             return null;
                         }
-                        if (readCounter >= 8)
+                        if (readCounter >= 8 && byteReceived < 50)
                         {
                             return null;
                         }

@@ -374,7 +374,10 @@ namespace SoltaVio
             g.FillRectangle(b, r);
             // Integer division: a 23 px high label draws its text 3 px from the top.
             int height = ((Control)sender).Height / 7;
-            g.DrawString(((Control)sender).Text, ((Control)sender).Font, new SolidBrush(this.ForeColor), 0, height);
+            using (SolidBrush textBrush = new SolidBrush(this.ForeColor))
+            {
+                g.DrawString(((Control)sender).Text, ((Control)sender).Font, textBrush, 0, height);
+            }
 
             b.Dispose();
         }
@@ -404,7 +407,7 @@ namespace SoltaVio
             }
             finally
             {
-                progressBarMain.Visible = true;
+                progressBarMain.Visible = false;
                 ControlBox = true;
             }
         }
@@ -594,6 +597,7 @@ namespace SoltaVio
             if (subKey != null)
             {
                 subKey.GetSubKeyNames();
+                subKey.Close();
                 return true;
             }
             return false;
@@ -659,7 +663,7 @@ namespace SoltaVio
 
                 // Clean.exe, Uninstall.bat and Install.bat are named relatively, so the working
                 // directory must be the Driver folder while they run; it is restored after
-                // Install.bat finishes.
+                // Install.bat finishes, or by the catch below on a failure.
                 // Without the folder the check below reports the missing files.
                 string driverFolder = Path.Combine(currentDir, "Driver");
                 if (Directory.Exists(driverFolder))
@@ -706,6 +710,7 @@ namespace SoltaVio
             }
             catch (Exception ex)
             {
+                Directory.SetCurrentDirectory(currentDir);
                 Logger.Instance.LogFatal(ex.Message);
                 return false;
             }
@@ -787,7 +792,14 @@ namespace SoltaVio
                 {
                     if (process._id != 0 && process._id != Process.GetCurrentProcess().Id)
                     {
-                        Process.GetProcessById(process._id).Kill();
+                        // One process that cannot be killed does not keep the others running.
+                        try
+                        {
+                            Process.GetProcessById(process._id).Kill();
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
 

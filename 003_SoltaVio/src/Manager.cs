@@ -237,9 +237,12 @@ namespace SoltaVio
                         else
                         {
                             // All devices are gone, so the handle is closed and the GUI is told
-                            // there is no device.
-                            _deviceHandler.CloseDeviceHandler();
-                            _deviceInfo = null;
+                            // there is no device. The lock keeps both from an update in progress.
+                            lock (_objectSinchonisation)
+                            {
+                                _deviceHandler.CloseDeviceHandler();
+                                _deviceInfo = null;
+                            }
                             OnFillDeviceInfoGUIEvent(null);
                             _isDeviceInWork = false;                            
                         }
@@ -314,6 +317,10 @@ namespace SoltaVio
                 {
                     _appErrorCode = ApplicationErrorCodes.DeviceUpdateNotSupported;
                     MessageBox.Show("This device does not support firware update.\nPlease contact your vendor for more information.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
+                else
+                {
+                    _appErrorCode = ApplicationErrorCodes.NoError;
                 }
                 
                 //Parse it
@@ -455,10 +462,12 @@ namespace SoltaVio
             }
             catch (Exception ex)
             {
-                // Any exception in this sequence, flashing included, is reported as a backup file
-                // error.
-                _processState = ProcessState.ErrorCreatinBackupFile;
-                this.OnSendMessageEvent(FormMain._resourceMain.GetString("ErrorCreatinBackupFile"), "Error");
+                // The backup steps report their own failures above, so an exception here is
+                // reported as a failed update.
+                Logger.Instance.LogError(ex.Message);
+                _processState = ProcessState.ErrorUpdatingDevice;
+                this.OnSendMessageEvent(FormMain._resourceMain.GetString("ErrorFirmwareUpdate"), "Error");
+                this._isDeviceInWork = false;
                 return false;
             }
             return retValue;

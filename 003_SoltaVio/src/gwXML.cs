@@ -32,13 +32,15 @@ namespace SoltaVio
             try
             {
                 // FileMode.Create truncates an existing backup. If serialization throws, the
-                // streams stay open and the file may be left partial.
-                FileStream myFileStream = new FileStream(fileName, FileMode.Create);
-                StreamWriter myStreamWriter = new StreamWriter(myFileStream);
-                XmlSerializer mySerializer = new XmlSerializer(obj.GetType());
-                mySerializer.Serialize(myStreamWriter, obj);
-                myStreamWriter.Close();
-                myFileStream.Close();
+                // streams are still closed, and the file may be left partial.
+                using (FileStream myFileStream = new FileStream(fileName, FileMode.Create))
+                using (StreamWriter myStreamWriter = new StreamWriter(myFileStream))
+                {
+                    XmlSerializer mySerializer = new XmlSerializer(obj.GetType());
+                    mySerializer.Serialize(myStreamWriter, obj);
+                    myStreamWriter.Close();
+                    myFileStream.Close();
+                }
                 return true;
             }
             catch (Exception ex)
@@ -68,22 +70,24 @@ namespace SoltaVio
 
             try
             {
-                FileStream myFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                StreamReader myStreamReader = new StreamReader(myFileStream);
-                XmlReader myReader = XmlReader.Create(myStreamReader, null);
-
-                // Reads forward until the first node from which the serializer gives an object,
-                // and returns only that one.
-                while (myReader.Read() && tempObject == null)
+                using (FileStream myFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                using (StreamReader myStreamReader = new StreamReader(myFileStream))
                 {
-                    if (XMLType != null)
+                    XmlReader myReader = XmlReader.Create(myStreamReader, null);
+
+                    // Reads forward until the first node from which the serializer gives an object,
+                    // and returns only that one.
+                    while (myReader.Read() && tempObject == null)
                     {
-                        XmlSerializer mySerializer = new XmlSerializer(XMLType);
-                        tempObject = mySerializer.Deserialize(myReader);
+                        if (XMLType != null)
+                        {
+                            XmlSerializer mySerializer = new XmlSerializer(XMLType);
+                            tempObject = mySerializer.Deserialize(myReader);
+                        }
                     }
+                    myStreamReader.Close();
+                    myFileStream.Close();
                 }
-                myStreamReader.Close();
-                myFileStream.Close();
 
             }
             catch (Exception ex)
