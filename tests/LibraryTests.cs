@@ -3,6 +3,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using Utils;
 using Utils.MTPatterns;
@@ -28,6 +30,38 @@ public class LibraryTests : IDisposable
     {
         using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             return reader.ReadToEnd();
+    }
+
+    /// <summary>
+    /// Eight threads log 3000 numbered lines each at once into the file at path: none may throw,
+    /// and every line must reach the file whole.
+    /// </summary>
+    private static void AssertLinesStayWholeWhenThreadsLogAtOnce(Action<string> log, string path)
+    {
+        string tag = Guid.NewGuid().ToString("N") + "-";
+        int thrown = 0;
+        ManualResetEvent start = new ManualResetEvent(false);
+        Thread[] threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+        {
+            start.WaitOne();
+            try
+            {
+                for (int i = 0; i < 3000; i++)
+                    log(tag + t + "-" + i + ".");
+            }
+            catch (Exception)
+            {
+                Interlocked.Increment(ref thrown);
+            }
+        })).ToArray();
+        foreach (Thread thread in threads)
+            thread.Start();
+        start.Set();
+        foreach (Thread thread in threads)
+            thread.Join();
+
+        Assert.Equal(0, thrown);
+        Assert.Equal(24000, ReadShared(path).Split('\n').Count(line => Regex.IsMatch(line, @"\] \| " + tag + @"\d-\d+\.\r?$")));
     }
 
     [Fact]
@@ -73,6 +107,11 @@ public class LibraryTests : IDisposable
         string text = ReadShared(dated);
         Assert.Contains("[ERROR]  [LibraryTests:UtilsLoggerNamesItsFileByDayAndFiltersByLevel] | error-42", text);
         Assert.DoesNotContain("info-filtered", text);
+
+        // A new instance takes over the day's file from the one before it.
+        Logger.CreateInstance("UtilsLoggerTest").LogError("error-again");
+        Assert.Contains("| error-again", ReadShared(dated));
+        AssertLinesStayWholeWhenThreadsLogAtOnce(line => Logger.Instance.LogError(line), Logger.CreateInstance("UtilsLoggerThreads").LogFileName);
 
         // A day's file at the size limit makes the next one carry the time as well.
         File.WriteAllBytes(LogFolder + "/UtilsLoggerFull_" + Today + ".log", new byte[5 * 1024 * 1024]);

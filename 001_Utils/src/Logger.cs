@@ -18,8 +18,7 @@ namespace Utils
     public enum SevirityLevelEnum { None = 0, Fatal = 1, Error = 2, Warning = 3, Info = 4, Debug = 5 }
 
     /// <summary>
-    /// Guards only the creation and replacement of the instance. Logging calls themselves take no
-    /// lock.
+    /// Guards the creation and replacement of the instance, and each write to the log file.
     /// </summary>
     private static readonly Object                  _synchObject = new Object();  // Used for locking the object so only one thread will actually create the object.
 
@@ -205,10 +204,12 @@ namespace Utils
      *******************************************************************************************/
     public static Logger CreateInstance(string applicationName)
     {
-      // Always replaces the current instance. This overload opens the file at once and writes the
-      // start line.
+      // Always replaces the current instance, closing its file first so that the new one can open
+      // the same file. This overload opens the file at once and writes the start line.
       lock (_synchObject)
       {
+        if (_instance != null)
+          _instance.CloseLogFile();
         _instance = new Logger(applicationName);
         return _instance;
       }
@@ -220,9 +221,12 @@ namespace Utils
      *******************************************************************************************/
     public static Logger CreateInstance()
     {
-      // Always replaces the current instance. The file opens on the first log call.
+      // Always replaces the current instance, closing its file first. The file opens on the first
+      // log call.
       lock (_synchObject)
       {
+        if (_instance != null)
+          _instance.CloseLogFile();
         _instance = new Logger();
         return _instance;
       }
@@ -331,41 +335,45 @@ namespace Utils
      *******************************************************************************************/
     private void LogToFile(SevirityLevelEnum level, string callerInfo, params object[] data)
     {
-      try
+      // One thread at a time, so lines from several threads do not mix in the writer.
+      lock (_synchObject)
       {
-        // The file is opened before the level check, so even a filtered call creates it.
-        if (!IsOpen())
+        try
         {
-          OpenLogFile();
-        }
+          // The file is opened before the level check, so even a filtered call creates it.
+          if (!IsOpen())
+          {
+            OpenLogFile();
+          }
 
-        // check if the passed log level is greater then the actual log level. if so, exit
-        if (level > _sevirityLevel)
-        {
-          return;
-        }
+          // check if the passed log level is greater then the actual log level. if so, exit
+          if (level > _sevirityLevel)
+          {
+            return;
+          }
 
-        int dataLength = data.Length;
-        string levelStr = level.ToString().ToUpper();
-        string stringToLog = "[" + DateTime.Now.ToString() + "]";
-        stringToLog += " [" + levelStr + "] ";
-        stringToLog += " [" + callerInfo + "]";
-        stringToLog += " | ";
+          int dataLength = data.Length;
+          string levelStr = level.ToString().ToUpper();
+          string stringToLog = "[" + DateTime.Now.ToString() + "]";
+          stringToLog += " [" + levelStr + "] ";
+          stringToLog += " [" + callerInfo + "]";
+          stringToLog += " | ";
         
-        // Items are joined with no separator. A null item throws from ToString, and the exception
-        // reaches the caller.
-        for (int i = 0; i < dataLength; i++)
-        {
-          string temp = data[i].ToString();
-          stringToLog += temp;
+          // Items are joined with no separator. A null item throws from ToString, and the exception
+          // reaches the caller.
+          for (int i = 0; i < dataLength; i++)
+          {
+            string temp = data[i].ToString();
+            stringToLog += temp;
+          }
+          _fileObject.WriteLine(stringToLog);
+          // Flushed per line so entries reach disk even if the writer is never closed.
+          _fileObject.Flush();
         }
-        _fileObject.WriteLine(stringToLog);
-        // Flushed per line so entries reach disk even if the writer is never closed.
-        _fileObject.Flush();
-      }
-      catch (Exception)
-      {
-        throw;
+        catch (Exception)
+        {
+          throw;
+        }
       }
     }
 
