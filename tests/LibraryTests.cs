@@ -129,10 +129,13 @@ public class LibraryTests : IDisposable
         logger.LogInfo("info-filtered");
         logger.LogDebug("debug-filtered");
 
-        string text = ReadShared(Path.Combine(LogFolder, "ResxImportExport_" + Today + ".log"));
+        // The day's file, or the one with the time as well once the day's is full.
+        string file = Directory.GetFiles(LogFolder, "ResxImportExport_" + Today + "*.log").OrderBy(File.GetLastWriteTimeUtc).Last();
+        string text = ReadShared(file);
         Assert.Contains("[FATAL]  [LibraryTests:LoggerLibraryWritesEachLevelUpToItsFilter] | fatal-kept", text);
         Assert.Contains("| error-kept", text);
         Assert.DoesNotContain("-filtered", text);
+        AssertLinesStayWholeWhenThreadsLogAtOnce(line => logger.LogFatal(line), file);
     }
 
     [Fact]

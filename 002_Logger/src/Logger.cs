@@ -65,7 +65,7 @@ namespace Logger
         #endregion
 
         #region [ GLOBAL MEMBER VARIABLES ]
-        //to sync threads
+        //to sync threads: the creation of the instance and each write to the file
         private static readonly object _synchObject = new object();
 
         //log folder
@@ -211,8 +211,7 @@ namespace Logger
         {
             get
             {
-                // The lock covers only creation, so exactly one instance is built even when
-                // several threads ask at once.
+                // Exactly one instance is built even when several threads ask at once.
                 lock (_synchObject)
                 {
                     if (_instance == null) _instance = new Logger();
@@ -306,42 +305,46 @@ namespace Logger
         //writes data to file
         private void LogToFile(SevirityLevelEnum level, string callerInfo, params object[] data)
         {           
-            try
+            //one thread at a time, so lines from several threads do not mix in the writer
+            lock (_synchObject)
             {
-                //open the file if not open
-                if (!IsOpen())
-                    OpenLogFile();
-
-                //if level is higher than the required level then return
-                if (level > _sevirityLevel)
-                    return;
-
-                //number of elements
-                int len = data.Length;
-                               
-                //start composing the string to write to the file
-                string strLevel = level.ToString().ToUpper();
-                // DateTime.Now.ToString() uses the current culture, so the timestamp format
-                // follows the machine's settings.
-                string temp = "[" + DateTime.Now.ToString() + "]";//date
-                temp = temp + " [" + strLevel + "] "; //level
-                temp = temp + " ["+callerInfo+"]"; //name of method or sth
-                temp = temp + " | "; //data
-                for (int i = 0; i < len; i++)
+                try
                 {
-                    // Null items are written as empty text. Items are joined with no separator
-                    // between them.
-                    string str = data[i] == null ? string.Empty : data[i].ToString();
-                    temp += str;
-                }
-                _fileObject.WriteLine(temp);
+                    //open the file if not open
+                    if (!IsOpen())
+                        OpenLogFile();
 
-                //flush buffer so we can see the results immediately
-                _fileObject.Flush();
-            }
-            catch (Exception)
-            {                
-                throw;
+                    //if level is higher than the required level then return
+                    if (level > _sevirityLevel)
+                        return;
+
+                    //number of elements
+                    int len = data.Length;
+                               
+                    //start composing the string to write to the file
+                    string strLevel = level.ToString().ToUpper();
+                    // DateTime.Now.ToString() uses the current culture, so the timestamp format
+                    // follows the machine's settings.
+                    string temp = "[" + DateTime.Now.ToString() + "]";//date
+                    temp = temp + " [" + strLevel + "] "; //level
+                    temp = temp + " ["+callerInfo+"]"; //name of method or sth
+                    temp = temp + " | "; //data
+                    for (int i = 0; i < len; i++)
+                    {
+                        // Null items are written as empty text. Items are joined with no separator
+                        // between them.
+                        string str = data[i] == null ? string.Empty : data[i].ToString();
+                        temp += str;
+                    }
+                    _fileObject.WriteLine(temp);
+
+                    //flush buffer so we can see the results immediately
+                    _fileObject.Flush();
+                }
+                catch (Exception)
+                {                
+                    throw;
+                }
             }
           
         }
