@@ -10,7 +10,7 @@ using Utils;
 using Utils.MTPatterns;
 using Xunit;
 
-/// <summary>001_Utils and 002_Logger.</summary>
+/// <summary>Utils and Logger.</summary>
 public class LibraryTests : IDisposable
 {
     private readonly UnitFolder _folder = new UnitFolder();

@@ -1,6 +1,6 @@
 // Stand-in for the framework's System.Management (WMI, a Windows service this system lacks; Mono's
 // own System.Management throws NotImplementedException from every query). It holds only the
-// members the program and 001_Utils call, and answers a WQL query "SELECT * FROM <class>
+// members the program and Utils call, and answers a WQL query "SELECT * FROM <class>
 // [WHERE <property> = '<value>']" with the rows of that class that match:
 //   Win32_USBHub - the stand-in USB unit while it is plugged in, read from the same state file as
 //                  stubs/mpusbapi (path in MPUSB_DEVICE, default device.txt in the working folder);
