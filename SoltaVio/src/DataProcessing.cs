@@ -42,18 +42,18 @@ namespace SoltaVio
 
                 // A 4-byte packet carries no version fields, so the first table entry's default
                 // numbers are used.
-                if (bytes.Length == 4)
+                if (bytes.Length == (int)DeviceInformationSizes.oldBootloaderSize)
                 {
                     di.BootloaderNumber = _defaultBootloaderSN;
                     di.FirmwareNumber = _defaultFirmwareSN;
                 }
-                else if (bytes.Length == 50)
+                else if (bytes.Length == (int)DeviceInformationSizes.newBootloaderSize)
                 {
                     string dataconv = Encoding.ASCII.GetString(bytes);
 
                     // Bootloader
                     string bltr = "";
-                    for (int i = deviceInfoStartIndex; i < deviceInfoStartIndex + 10; i += 2)
+                    for (int i = deviceInfoStartIndex; i < deviceInfoStartIndex + (int)DeviceInformationSizes.bootloaderSNSize; i += 2)
                     {
                         // Each version digit is the sum of two ASCII digit characters. For
                         // example, the pair "0","1" gives 1, so the ten characters "0101010101"
@@ -73,7 +73,7 @@ namespace SoltaVio
                         // 24, and is decoded the same way.
                         deviceInfoStartIndex += 16;
                         string srvr = "";
-                        for (int i = deviceInfoStartIndex; i < deviceInfoStartIndex + 10; i += 2)
+                        for (int i = deviceInfoStartIndex; i < deviceInfoStartIndex + (int)DeviceInformationSizes.firmwareSNSize; i += 2)
                         {
                             int ss = int.Parse(dataconv[i].ToString()) + int.Parse(dataconv[i + 1].ToString());
                             srvr += ss.ToString() + ".";
@@ -197,7 +197,7 @@ namespace SoltaVio
                 int matrixSerialStartIndex = 3;
                 // The matrix serial is the 10 characters from offset 3. Null padding is trimmed,
                 // and a packet shorter than 13 bytes yields "".
-                serial = Encoding.ASCII.GetString(receivePacket).Substring(matrixSerialStartIndex, 10).Trim(new char[] { '\0' });
+                serial = Encoding.ASCII.GetString(receivePacket).Substring(matrixSerialStartIndex, (int)DeviceInformationSizes.idMatrix).Trim(new char[] { '\0' });
                 return serial;
 
             }
@@ -212,12 +212,12 @@ namespace SoltaVio
         {
             try
             {
-                int deviceTerminalIndex = 65;
+                int deviceTerminalIndex = DeviceInfo.TerminalLocationOld;
                 // Long packets carry this byte at offset 65 and shorter ones at 50. The byte value
                 // is returned as a decimal string, not as a character.
                 if (receivePacket.Length <= deviceTerminalIndex)
                 {
-                    deviceTerminalIndex = 50;
+                    deviceTerminalIndex = DeviceInfo.TerminalLocationNew;
                 }
                 string deviceTerminal = receivePacket[deviceTerminalIndex].ToString();
                 return deviceTerminal;
@@ -233,11 +233,11 @@ namespace SoltaVio
         {
             try
             {
-                int deviceSizeIndex = 66;
+                int deviceSizeIndex = DeviceInfo.SideLocationOld;
                 // The same long and short packet layout applies here, with offsets 66 and 51.
                 if (receivePacket.Length <= deviceSizeIndex)
                 {
-                    deviceSizeIndex = 51;
+                    deviceSizeIndex = DeviceInfo.SideLocationNew;
                 }
                 string deviceSize = receivePacket[deviceSizeIndex].ToString();
                 return deviceSize;
@@ -258,7 +258,7 @@ namespace SoltaVio
 
                 // The USB serial is 14 characters from offset 3, so it overlaps the 10-character
                 // matrix serial field and holds 4 more characters.
-                serial = temp.Substring(3, 14).Trim(new char[] { '\0' });
+                serial = temp.Substring(3, (int)DeviceInformationSizes.idUsb).Trim(new char[] { '\0' });
 
                 return serial;
             }

@@ -175,8 +175,8 @@ namespace SoltaVio
                     // run on the instance before GetFlashTableByBulk reads into it.
                     _tmpReceivedBytes = new byte[200];
                     buffer = new byte[2];
-                    buffer[0] = 0x31;
-                    buffer[1] = 6;
+                    buffer[0] = (byte)M_T.mtPcToPic;
+                    buffer[1] = (byte)CMD.readMicrocontrollerFWRev;
                     lock (_objectSinchonisation)
                     {
                         MPUSBWrite(_usbHandleWrite, buffer, 2, ref byteReceived, 500);
@@ -261,8 +261,8 @@ namespace SoltaVio
                     int byteReceived = 0;
                     int readCounter = 0;
                     byte[] buffer = new byte[3];
-                    buffer[0] = 0x31;
-                    buffer[1] = 18;
+                    buffer[0] = (byte)M_T.mtPcToPic;
+                    buffer[1] = (byte)CMD.readWriteFlash;
                     buffer[2] = bulkNumber;
                     lock (_objectSinchonisation)
                     {
@@ -320,8 +320,8 @@ namespace SoltaVio
                 {
                     int byteReceived = 0;
                     byte[] writeComand = new byte[2];
-                    writeComand[0] = 0x31;
-                    writeComand[1] = 19;
+                    writeComand[0] = (byte)M_T.mtPcToPic;
+                    writeComand[1] = (byte)CMD.bootLoaderMode;
                     lock (_objectSinchonisation)
                     {
                         MPUSBWrite(_usbHandleWrite, writeComand, 2, ref byteReceived, 500);
@@ -353,18 +353,18 @@ namespace SoltaVio
             try
             {
                 int byteReceived = 0;
-                data[0] = 0x31;
-                data[1] = 0x11;
+                data[0] = (byte)M_T.mtPcToPic;
+                data[1] = (byte)CMD.writeToFlash;
                 data[2] = bulkNumber;
                 // Holds the start time only while the write is in progress, and MinValue at all
                 // other times.
                 _timeCall_mpusbapiDll = DateTime.Now;
                 lock (_objectSinchonisation)
                 {
-                    MPUSBWrite(_usbHandleWrite, data, 67, ref byteReceived, 500);
+                    MPUSBWrite(_usbHandleWrite, data, (int)Set.calibrationMatrixPacketSize, ref byteReceived, 500);
                 }
                 _timeCall_mpusbapiDll = DateTime.MinValue;
-                if (byteReceived != 67)
+                if (byteReceived != (int)Set.calibrationMatrixPacketSize)
                 {
                     return false;
                 }

@@ -119,12 +119,12 @@ namespace SoltaVio
 
         private void InitFlashBackupBytesArray(int size)
         {
-            // Each bulk gets 67 bytes, matching Set.calibrationMatrixPacketSize; a count of zero
-            // gives an empty array and a negative one throws.
+            // Each bulk gets Set.calibrationMatrixPacketSize bytes; a count of zero gives an empty
+            // array and a negative one throws.
             _flashBackupBytesArray = new byte[size][];
             for (int i = 0; i < size; i++)
             {
-                _flashBackupBytesArray[i] = new byte[67];
+                _flashBackupBytesArray[i] = new byte[(int)Set.calibrationMatrixPacketSize];
             }
         }
 

@@ -376,14 +376,14 @@ namespace SoltaVio
                     byte[] flashTableArray = _deviceHandler.GetFlashTableByBulk((byte)i);
                     //Save the data in the Processed byte matrix
                     di.FillFlashBackupBytesArrayEachBulk(i - 1, flashTableArray);
-                    if (i == 1)
+                    if (i == (int)DeviceInformationSizes.MatrixBulkNumber)
                     {
                         di.MatrixSerial = _dataProcessing.GetDeviceMatrixSerial(flashTableArray);
                         di.Terminal = _dataProcessing.GetDeviceTerminal(flashTableArray);
                         di.Size = _dataProcessing.GetDeviceSize(flashTableArray);
 
                     }
-                    if (i == 2)
+                    if (i == (int)DeviceInformationSizes.USBBulkNumber)
                     {                        
                         di.UsbSerial = _dataProcessing.GetDeviceUSBSerial(flashTableArray);
                     }
