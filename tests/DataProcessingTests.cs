@@ -94,14 +94,14 @@ public class DataProcessingTests : System.IDisposable
     {
         byte[] bulk = new byte[67];
         bulk[DeviceInfo.TerminalLocationOld] = 1;
-        bulk[DeviceInfo.SideLocationOld] = 3;
+        bulk[DeviceInfo.SizeLocationOld] = 3;
         DeviceInfo di = new DeviceInfo { BulkCount = 2 };
 
         di.FillFlashBackupBytesArrayEachBulk(0, bulk);
         di.FillFlashBackupBytesArrayEachBulk(1, bulk);
 
         Assert.Equal(1, di.FlashBackupBytesArray[0][DeviceInfo.TerminalLocationNew]);
-        Assert.Equal(3, di.FlashBackupBytesArray[0][DeviceInfo.SideLocationNew]);
+        Assert.Equal(3, di.FlashBackupBytesArray[0][DeviceInfo.SizeLocationNew]);
         Assert.Equal(0, di.FlashBackupBytesArray[1][DeviceInfo.TerminalLocationNew]);
     }
 

@@ -233,11 +233,11 @@ namespace SoltaVio
         {
             try
             {
-                int deviceSizeIndex = DeviceInfo.SideLocationOld;
+                int deviceSizeIndex = DeviceInfo.SizeLocationOld;
                 // The same long and short packet layout applies here, with offsets 66 and 51.
                 if (receivePacket.Length <= deviceSizeIndex)
                 {
-                    deviceSizeIndex = DeviceInfo.SideLocationNew;
+                    deviceSizeIndex = DeviceInfo.SizeLocationNew;
                 }
                 string deviceSize = receivePacket[deviceSizeIndex].ToString();
                 return deviceSize;

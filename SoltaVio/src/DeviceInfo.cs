@@ -11,17 +11,17 @@ namespace SoltaVio
     {
         /// <summary>
         /// A first bulk longer than this many bytes is treated as the old layout and gets its
-        /// terminal and side bytes copied to the new positions.
+        /// terminal and size bytes copied to the new positions.
         /// </summary>
         const int BulkSizeNewProtocol = 63;
         /// <summary>
-        /// Old and new byte offsets of the terminal and side values in bulk 0; the old ones lie
+        /// Old and new byte offsets of the terminal and size values in bulk 0; the old ones lie
         /// beyond the new layout's length.
         /// </summary>
         public const int TerminalLocationOld = 65;
         public const int TerminalLocationNew = 50;
-        public const int SideLocationOld = 66;
-        public const int SideLocationNew = 51;
+        public const int SizeLocationOld = 66;
+        public const int SizeLocationNew = 51;
         private string _deviceName;
         private string _bootloaderNumber;
         private string _firmwareNumber;
@@ -144,7 +144,7 @@ namespace SoltaVio
             if(bulk==0 && bytes.Length>BulkSizeNewProtocol)
             {
                 _flashBackupBytesArray[bulk][TerminalLocationNew] = bytes[TerminalLocationOld];
-                _flashBackupBytesArray[bulk][SideLocationNew] = bytes[SideLocationOld];
+                _flashBackupBytesArray[bulk][SizeLocationNew] = bytes[SizeLocationOld];
             }
         }
     }
