@@ -180,9 +180,8 @@ namespace Logger
 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string x = ex.Message;
                 return false;
             }
         }
@@ -333,8 +332,7 @@ namespace Logger
                     {
                         // Null items are written as empty text. Items are joined with no separator
                         // between them.
-                        string str = data[i] == null ? string.Empty : data[i].ToString();
-                        temp += str;
+                        temp += data[i] == null ? string.Empty : data[i].ToString();
                     }
                     _fileObject.WriteLine(temp);
 

@@ -85,14 +85,11 @@ namespace SoltaVio
                         Logger.Instance.LogError(ex.Message);
 
                         // Replace firmware number 
-                        string replaceFirstChar;
-                        replaceFirstChar = "3";
                         // If the firmware field cannot be parsed, the firmware number becomes the
                         // bootloader number with its first character replaced by "3". For example,
                         // "1.2.2.3.1" becomes "3.2.2.3.1", which is the same pairing the supported
                         // table uses.
-                        replaceFirstChar += di.BootloaderNumber.Substring(1);
-                        di.FirmwareNumber = replaceFirstChar;
+                        di.FirmwareNumber = "3" + di.BootloaderNumber.Substring(1);
                     }
                 }
                 else
@@ -191,14 +188,12 @@ namespace SoltaVio
 
         public string GetDeviceMatrixSerial(byte[] receivePacket)
         {
-            string serial = "";
             try
             {
                 int matrixSerialStartIndex = 3;
                 // The matrix serial is the 10 characters from offset 3. Null padding is trimmed,
                 // and a packet shorter than 13 bytes yields "".
-                serial = Encoding.ASCII.GetString(receivePacket).Substring(matrixSerialStartIndex, (int)DeviceInformationSizes.idMatrix).Trim(new char[] { '\0' });
-                return serial;
+                return Encoding.ASCII.GetString(receivePacket).Substring(matrixSerialStartIndex, (int)DeviceInformationSizes.idMatrix).Trim(new char[] { '\0' });
 
             }
             catch (Exception ex)
@@ -219,8 +214,7 @@ namespace SoltaVio
                 {
                     deviceTerminalIndex = DeviceInfo.TerminalLocationNew;
                 }
-                string deviceTerminal = receivePacket[deviceTerminalIndex].ToString();
-                return deviceTerminal;
+                return receivePacket[deviceTerminalIndex].ToString();
             }
             catch (Exception ex)
             {
@@ -239,8 +233,7 @@ namespace SoltaVio
                 {
                     deviceSizeIndex = DeviceInfo.SizeLocationNew;
                 }
-                string deviceSize = receivePacket[deviceSizeIndex].ToString();
-                return deviceSize;
+                return receivePacket[deviceSizeIndex].ToString();
             }
             catch (Exception ex)
             {
@@ -251,16 +244,11 @@ namespace SoltaVio
 
         public string GetDeviceUSBSerial(byte[] receivePacket)
         {
-            string serial = "";
             try
             {
-                string temp = Encoding.ASCII.GetString(receivePacket);
-
                 // The USB serial is 14 characters from offset 3, so it overlaps the 10-character
                 // matrix serial field and holds 4 more characters.
-                serial = temp.Substring(3, (int)DeviceInformationSizes.idUsb).Trim(new char[] { '\0' });
-
-                return serial;
+                return Encoding.ASCII.GetString(receivePacket).Substring(3, (int)DeviceInformationSizes.idUsb).Trim(new char[] { '\0' });
             }
             catch (Exception ex)
             {

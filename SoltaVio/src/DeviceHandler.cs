@@ -90,8 +90,7 @@ namespace SoltaVio
         {
             lock (_objectSinchonisation)
             {
-                int reterrn = MPUSBGetDeviceCount(_pidVid);
-                return reterrn;
+                return MPUSBGetDeviceCount(_pidVid);
             }
         }
 
@@ -200,7 +199,6 @@ namespace SoltaVio
                         catch (Exception)
                         {
                             string ver, date;
-                            string devicedetected = string.Empty;
                             bool isInBootLoader = _bootloader.IsInBootLoader((uint)_usbHandleWrite, out ver, out date);
                             if (isInBootLoader)
                             {
@@ -215,7 +213,6 @@ namespace SoltaVio
                     {
                         
                         string ver, date;
-                        string devicedetected = string.Empty;
                         bool isInBootLoader = _bootloader.IsInBootLoader((uint)_usbHandleWrite, out ver, out date);
                         if (isInBootLoader)
                         {
@@ -400,9 +397,7 @@ namespace SoltaVio
                         string filePath = @"UpdateFW\" + di.AvailableFirmwareVersionFileName;
                         _bootloader.DownloadFirmware((uint)_usbHandleWrite, filePath);
                     }
-                    bool result = isInBootLoader;
-
-                    return (result);
+                    return isInBootLoader;
                 }
                 catch (Exception ex)
                 {
@@ -418,9 +413,7 @@ namespace SoltaVio
             {
                 string ver = String.Empty;
                 string date = String.Empty;
-                string devicedetected = string.Empty;
-                bool isInBootLoader = _bootloader.IsInBootLoader((uint)_usbHandleWrite, out ver, out date);
-                return isInBootLoader;
+                return _bootloader.IsInBootLoader((uint)_usbHandleWrite, out ver, out date);
             }
         }
 
@@ -436,8 +429,7 @@ namespace SoltaVio
                 {
                     string filePath = @"UpdateFW\" + di.AvailableFirmwareVersionFileName;
                     _bootloader.DownloadFirmware((uint)_usbHandleWrite, filePath);
-                    bool result = true;
-                    return (result);
+                    return true;
                 }
                 catch (Exception ex)
                 {

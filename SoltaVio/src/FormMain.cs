@@ -173,10 +173,7 @@ namespace SoltaVio
                 string major = Assembly.GetExecutingAssembly().GetName().Version.Major.ToString();
                 string minor = Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString();
                 string build = Assembly.GetExecutingAssembly().GetName().Version.Build.ToString();
-                string revision = Assembly.GetExecutingAssembly().GetName().Version.Revision.ToString();
-                string version = string.Format("{0}.{1}.{2}", major, minor, build);
-
-                return version;
+                return string.Format("{0}.{1}.{2}", major, minor, build);
             }
         }
 
@@ -518,7 +515,6 @@ namespace SoltaVio
                 sw.WriteLine("This is second line");
                 sw.Close();
 
-                string folder = Directory.GetCurrentDirectory();
                 File.Delete(Directory.GetCurrentDirectory() + "\\" + "test.txt");
                 return true;
             }
@@ -774,9 +770,8 @@ namespace SoltaVio
 
                 return runningProcesses;
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
-                string errorMessage = Ex.Message;
                 return new List<RunningProcesses>();
             }
         }
@@ -805,9 +800,8 @@ namespace SoltaVio
 
                 bralaRexProcessesList.Clear();
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
-                string errorMessage = Ex.Message;
             }
         }
 

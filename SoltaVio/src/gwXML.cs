@@ -20,11 +20,10 @@ namespace SoltaVio
         /// differenly it will take them but silently.
         /// </summary>
         /// <param name="obj"></param>
-        /// <param name="nameFile"></param>
+        /// <param name="fileName"></param>
         /// <returns></returns>
-        public Boolean SerializeObjectNoStatic(object obj, string nameFile)
+        public Boolean SerializeObjectNoStatic(object obj, string fileName)
         {
-            string fileName = nameFile;
             if (fileName == null)
                 return false;
             if (obj == null)
@@ -58,7 +57,6 @@ namespace SoltaVio
         /// <returns></returns>
         public Object DeserializeObjectNoStatic(string fileName, Type type)
         {
-            Type XMLType = type;
             Object tempObject = null;
             // A bare ".xml" comes from a name built from an empty serial, so it is treated as
             // having no file.
@@ -79,9 +77,9 @@ namespace SoltaVio
                     // and returns only that one.
                     while (myReader.Read() && tempObject == null)
                     {
-                        if (XMLType != null)
+                        if (type != null)
                         {
-                            XmlSerializer mySerializer = new XmlSerializer(XMLType);
+                            XmlSerializer mySerializer = new XmlSerializer(type);
                             tempObject = mySerializer.Deserialize(myReader);
                         }
                     }

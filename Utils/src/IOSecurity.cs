@@ -20,8 +20,8 @@ namespace Utils
                 DirectoryInfo dInfo = new DirectoryInfo(folderName);
                 DirectorySecurity dSecurity = dInfo.GetAccessControl();
 
-                string identityRuleName = identity; //[\DOMAIN\]userName
-                dSecurity.AddAccessRule(new FileSystemAccessRule(identityRuleName, FileSystemRights.Write, InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
+                // identity: [\DOMAIN\]userName
+                dSecurity.AddAccessRule(new FileSystemAccessRule(identity, FileSystemRights.Write, InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
 
                 dInfo.SetAccessControl(dSecurity);
                 
@@ -48,8 +48,7 @@ namespace Utils
                     groups.Add(group["Name"]);
                 }
 
-                string s = (groups != null && groups.Count > 0) ? groups[0].ToString() : "";
-                return s;
+                return (groups != null && groups.Count > 0) ? groups[0].ToString() : "";
             }
         }
 
@@ -67,8 +66,7 @@ namespace Utils
                     groups.Add(group["Name"]);
                 }
 
-                string s = (groups != null && groups.Count > 0) ? groups[0].ToString() : "";
-                return s;
+                return (groups != null && groups.Count > 0) ? groups[0].ToString() : "";
             }
         }
 

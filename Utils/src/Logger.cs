@@ -173,9 +173,8 @@ namespace Utils
         File.Delete(checkFileName);
         return true;
       }
-      catch (Exception ex)
+      catch (Exception)
       {
-        string s = ex.Message;
         return false;
       }
     }
@@ -363,8 +362,7 @@ namespace Utils
           // reaches the caller.
           for (int i = 0; i < dataLength; i++)
           {
-            string temp = data[i].ToString();
-            stringToLog += temp;
+            stringToLog += data[i].ToString();
           }
           _fileObject.WriteLine(stringToLog);
           // Flushed per line so entries reach disk even if the writer is never closed.

@@ -25,14 +25,11 @@ namespace Utils
                 {
                     throw new Exception("Char index not in string scope");
                 }
-                string retVal;
                 string firstPart = theString.Substring(0, charIndex);
                 string lastPart = theString.Substring((charIndex + 1), (theString.Length - charIndex - 1));
 
                 // Example: ("abc", 1) gives "aBc". Char.ToUpper uses the current culture.
-                retVal = firstPart + Char.ToUpper(theString[charIndex]) + lastPart;
-
-                return retVal;
+                return firstPart + Char.ToUpper(theString[charIndex]) + lastPart;
 
             }
             catch (Exception ex)
