@@ -52,19 +52,19 @@ namespace SoltaVio
                     string dataconv = Encoding.ASCII.GetString(bytes);
 
                     // Bootloader
-                    string bltr = "";
+                    string bootloaderVersion = "";
                     for (int i = deviceInfoStartIndex; i < deviceInfoStartIndex + (int)DeviceInformationSizes.bootloaderSNSize; i += 2)
                     {
                         // Each version digit is the sum of two ASCII digit characters. For
                         // example, the pair "0","1" gives 1, so the ten characters "0101010101"
                         // from offset 8 give "1.1.1.1.1.".
-                        int bt = int.Parse(dataconv[i].ToString()) + int.Parse(dataconv[i + 1].ToString());
-                        bltr += bt.ToString() + ".";
+                        int digit = int.Parse(dataconv[i].ToString()) + int.Parse(dataconv[i + 1].ToString());
+                        bootloaderVersion += digit.ToString() + ".";
                     }
                     // Taking nine characters drops the trailing dot. This only yields the whole
                     // version while every sum is a single digit; a sum of 10 or more shifts the
                     // text and the result is cut short.
-                    di.BootloaderNumber = bltr.Substring(0, 9);
+                    di.BootloaderNumber = bootloaderVersion.Substring(0, 9);
 
                     // Firmware
                     try
@@ -72,13 +72,13 @@ namespace SoltaVio
                         // The firmware field starts 16 bytes after the bootloader field, at offset
                         // 24, and is decoded the same way.
                         deviceInfoStartIndex += 16;
-                        string srvr = "";
+                        string firmwareVersion = "";
                         for (int i = deviceInfoStartIndex; i < deviceInfoStartIndex + (int)DeviceInformationSizes.firmwareSNSize; i += 2)
                         {
-                            int ss = int.Parse(dataconv[i].ToString()) + int.Parse(dataconv[i + 1].ToString());
-                            srvr += ss.ToString() + ".";
+                            int digit = int.Parse(dataconv[i].ToString()) + int.Parse(dataconv[i + 1].ToString());
+                            firmwareVersion += digit.ToString() + ".";
                         }
-                        di.FirmwareNumber = srvr.Substring(0, 9);
+                        di.FirmwareNumber = firmwareVersion.Substring(0, 9);
                     }
                     catch (Exception ex)
                     {
@@ -308,10 +308,10 @@ namespace SoltaVio
                     // Only the single final version digit is compared. For example, current
                     // "fw.3.1.1.1.1.mfw" against "fw.3.1.1.1.4.mfw" gives 1 < 4, so the second
                     // file is offered.
-                    int a = Convert.ToInt32(di.CurrentFirmwareVersionFileName.Substring(11, 1));
-                    int b = Convert.ToInt32(((string)fileList[fileList.Count - 1]).Substring(11, 1));
+                    int currentDigit = Convert.ToInt32(di.CurrentFirmwareVersionFileName.Substring(11, 1));
+                    int availableDigit = Convert.ToInt32(((string)fileList[fileList.Count - 1]).Substring(11, 1));
 
-                    if (b > a)
+                    if (availableDigit > currentDigit)
                     {
                         di.AvailableFirmwareVersionFileName = (string)fileList[fileList.Count - 1];
                     }
